@@ -44,13 +44,11 @@ namespace Welnolio
                 throw new Exception("Неизвестная подпись обновления.");
             // The catalog key is honoured only for kind "catalog". The launcher key is accepted
             // for any kind.
-            bool catalog = kind == "catalog" && e.key_id == "welnolio-catalog-20261130";
-            if (e.key_id != "welnolio-launcher-20261106" && !catalog)
+            bool catalog = kind == "catalog" && e.key_id == ManifestTrust.CatalogKeyId;
+            if (e.key_id != ManifestTrust.KeyId && !catalog)
                 throw new Exception("Неизвестная подпись обновления. Обновите лаунчер кнопкой сверху.");
-            string modulus = catalog
-                ? "rdhVusUH0vsXit4Sxf5JxUuxkxjnSsYUbTZW3uPQJ2+yl/5HjwtwygCU1QAYdDiUz/s5qcM27SieghAdj+1xtlgn0UTQqA9qVKb/zwLdKxXV7OPxiHRCvcRlsWB5z2fOn/JbqKV5bNaOsGQos3+2kRWjBc/+KDqFJ57IRn9yn2mptLeyvHGOHSUfN6Ce7yb6j+qB9s8jvpL8lBlb67YfiBa/hQm9ZmFSxZWtGG5bnQtcdn8D4p74TlVKwdpEH5VQ+FEv15cW+MdBvjWhUzYgXRbzdChIeOkfYsExoVRb9pfPj3UINfB4F56y5oVThInaQwTjw2iURW+hcvFcP/zWNNT5X9QTSgcRu+/VeNsT9FG3D+M+XFlqS88pg2yfAMRYXHFPqPu+gREfK3qMa+BLdFnWIXBpQbHv1WFs0ubHQGXVkXKAXq0gavqJ2LLtkXQ6DSYN8vjbnAkILpFzhFMXX5z7CywaabyvT6nMQVlTjDuXPTHUIoevnNGu6KHd2PYn"
-                : "nv+RFqcLoG7nL9N3eY/+dNmTUC5MJPL4MDkQz1XAuDjEpLWy6jklLwrfU18dDpY6qwGv+Pzk+Axf8kl+VQ4CcPCnMTpq2PhWiv/MBM++l+R3Rn/gG6xgW4zdCWggInscB3EwMlyZqNwduBkcL5ZMLcsdOTageFeh2BfYa3yGdnX64KSXa/sWtWqnSvdjI7iwjHKJl4nJHEGA0PycSuCUfLGgQRK2Iv21e1BA6g8ZQdYu2U/TpmaBLN+pZBg1oTXY/UUMCmuU3roLJT+zIrFOSR/R1fedtsgB4C2ZxtRPHl+GkC7ad6oB+6diVRCzuV+pjDqyKUI27wVTfXt/Ggzv/WwMyZbw96RFdXSUfHrUePFoU2HwbbaBgGZkVrEN4pQ7TXAEukLxhqI0qFAp7auqbtGlPU+YBNodHPP/FrOF7/n6DvHrJ1kQaSHgROx3h5pIn84JmTCJh2T1eRc0qM31rqFkTt6aW602lrpqawS8puENOiKJASPcHwDhsAx0dW8R";
-            string exponent = catalog ? "AQAB" : "AQAB";
+            string modulus = catalog ? ManifestTrust.CatalogModulus : ManifestTrust.Modulus;
+            string exponent = catalog ? ManifestTrust.CatalogExponent : ManifestTrust.Exponent;
             byte[] payload = Convert.FromBase64String(e.payload);
             byte[] signature = Convert.FromBase64String(e.signature);
             // A signature that is not exactly 384 bytes (3072 bits) is rejected before RSA runs.
@@ -73,7 +71,7 @@ namespace Welnolio
             // issued_at may lead the local clock by up to 300 s, and the validity window may not
             // exceed 90 × 86400 = 7,776,000 s. A sequence below the stored floor or the built-in
             // floor is refused.
-            if (p == null || p.kind != kind || p.data == null || p.sequence < Math.Max(minimum, 1793923200) ||
+            if (p == null || p.kind != kind || p.data == null || p.sequence < Math.Max(minimum, ManifestTrust.MinimumSequence) ||
                 p.issued_at > now + 300 || p.expires_at <= now ||
                 p.expires_at <= p.issued_at || p.expires_at - p.issued_at > 90 * 86400)
                 throw new Exception("Манифест устарел или имеет неверные параметры. Получите актуальную сборку лаунчера.");

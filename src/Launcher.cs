@@ -73,6 +73,7 @@ B("ExportLogs",delegate{string z=Data.ExportLogs();Status("Архив сохра
 B("CleanLogs",delegate{if(MessageBox.Show(Window,"Удалить только текстовые журналы DayZ старше 14 дней?","Очистка журналов",MessageBoxButton.YesNo,MessageBoxImage.Question)==MessageBoxResult.Yes)Status("Удалено старых журналов: "+Data.CleanLogs());});
 B("CancelTask",delegate{if(cancel!=null)cancel.Cancel();Status(updating?"Обновление лаунчера отменяется…":"Ожидание отменяется. Уже начатая загрузка может продолжиться в Steam.");});
 B("WorkshopLink",delegate{ModResult r=C<ListView>("ModList").SelectedItem as ModResult;if(r==null)throw new Exception("Выбери мод в списке.");ulong id;if(!ulong.TryParse(r.mod.id,out id))throw new Exception("Это локальный компонент сборки.");Data.OpenWeb("https://steamcommunity.com/sharedfiles/filedetails/?id="+id);});
+C<ListView>("ModList").SelectionChanged+=delegate{ModResult r=C<ListView>("ModList").SelectedItem as ModResult;if(r!=null){C<TextBlock>("ModTitle").Text=r.Name;C<TextBlock>("ModDetail").Text=r.Detail;}};
 C<Button>("CheckMods").Click+=async delegate{await Run(async ()=>{Page("Mods");await Check();});};
 C<Button>("Recheck").Click+=async delegate{await Run(Check);};
 // Check runs again right before launching, so a stale mod list is never trusted. For a local

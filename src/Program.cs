@@ -43,7 +43,7 @@ public class ExpectedFile{public string name="";public long size;public string s
 /// <summary>
 /// Name reads mod directly, so mod must be set before a result is shown.
 /// </summary>
-public class ModResult{public Mod mod;public uint State;public ulong Downloaded,Total;public string Name{get{return mod.name;}}public string Detail{get;set;}public string Status{get;set;}public string Folder{get;set;}public bool Ready{get;set;}public bool WaitingForServer{get;set;}}
+public class ModResult{public Mod mod;public uint State;public ulong Downloaded,Total;public string Name{get{return mod.name;}}public string Id{get{return mod.id;}}public string Detail{get;set;}public string Status{get;set;}public string Folder{get;set;}public bool Ready{get;set;}public bool WaitingForServer{get;set;}}
 public class Settings{public string nickname="Сталкер";public string gamePath="";public string favorite="";public bool musicEnabled=true;public double musicVolume=.25;}
 public class ServerStatus{public bool online;public string name="",map="";public int players,maxPlayers,ping;public string detail="Нет ответа";}
 }

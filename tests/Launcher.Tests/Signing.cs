@@ -3,11 +3,8 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using Welnolio;
-using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-namespace Welnolio.Tests
+namespace Welnolio.UnitTests
 {
     /// <summary>Builds signed envelopes the way SignedUpdates.Verify reads them, with the test keys.</summary>
     public static class Signing

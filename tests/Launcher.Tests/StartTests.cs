@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using Xunit;
 
-namespace Welnolio.Tests
+namespace Welnolio.UnitTests
 {
     public class StartTests : Sandbox
     {

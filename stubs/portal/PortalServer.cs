@@ -39,8 +39,9 @@ namespace Welnolio.Stubs
                         string[] request = (reader.ReadLine() ?? "").Split(' ');
                         while (!string.IsNullOrEmpty(reader.ReadLine())) { }
                         string path = request.Length > 1 ? Path.Combine(folder, Uri.UnescapeDataString(request[1].Split('?')[0]).TrimStart('/')) : "";
-                        byte[] body = File.Exists(path) ? File.ReadAllBytes(path) : new byte[0];
-                        byte[] head = Encoding.ASCII.GetBytes((File.Exists(path) ? "HTTP/1.1 200 OK" : "HTTP/1.1 404 Not Found") + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                        bool found = File.Exists(path);
+                        byte[] body = found ? File.ReadAllBytes(path) : new byte[0];
+                        byte[] head = Encoding.ASCII.GetBytes((found ? "HTTP/1.1 200 OK" : "HTTP/1.1 404 Not Found") + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
                         stream.Write(head, 0, head.Length);
                         stream.Write(body, 0, body.Length);
                     }

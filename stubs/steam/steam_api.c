@@ -137,7 +137,7 @@ bool SteamAPI_ISteamUGC_GetItemInstallInfo(void *ugc, uint64_t id, uint64_t *siz
     char path[4200];
     struct stat st;
     item_folder(id, path, sizeof path);
-    if (!installed(id) || stat(path, &st) != 0 || cap == 0) return false;
+    if (cap == 0 || stat(path, &st) != 0 || !S_ISDIR(st.st_mode)) return false;
     *size = folder_size(path);
     *stamp = (uint32_t)st.st_mtime;
     snprintf(folder, cap, "%s", path);
@@ -148,7 +148,7 @@ bool SteamAPI_ISteamUGC_GetItemDownloadInfo(void *ugc, uint64_t id, uint64_t *do
 {
     char path[4200];
     item_folder(id, path, sizeof path);
-    *done = *total = installed(id) ? folder_size(path) : 0;
+    *done = *total = folder_size(path);
     return installed(id);
 }
 

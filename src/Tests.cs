@@ -1,235 +1,140 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Windows;
-using System.Windows.Threading;
+using System.Linq;
+using System.Web.Script.Serialization;
 
-namespace Welnolio
-{
-    public static class ModSyncTests
-    {
-        private static int checks;
+namespace Welnolio {
+	public static class Tests {
+		private static int checks;
+		/// <summary>
+		/// Each call counts one assertion. The first failure throws, so Run never reaches the PASS
+		/// report once any check fails.
+		/// </summary>
+		private static void Check(bool good, string name) { checks++; if (!good) throw new Exception("Test failed: " + name); }
+		private static void Reject(Action f, string name) {
+			bool rejected = false;
+			// Any exception counts as a rejection, including one thrown for some unrelated reason.
+			try { f(); } catch { rejected = true; }
+			Check(rejected, name);
+		}
+		private static Catalog Sample() {
+			return new Catalog { servers = new List<Server> { new Server { id="test", name="Test", host="127.0.0.1", port=2402, queryPort=2405, enabled=true,
+				mods = new List<Mod> { new Mod { id="3823998848", name="PDA" } } } } };
+		}
+		public static int Run(string path) {
+			Check(Data.Quote("Привет сталкер")=="\"Привет сталкер\"", "Cyrillic args");
+			Check(Data.Quote("a\"b")=="\"a\\\"b\"", "embedded quote");
+			Check(Data.Quote("C:\\a\\")=="\"C:\\a\\\\\"", "trailing slash");
+			Reject(()=>Data.Quote("a\nb"), "newline rejected");
+			// ValidateNick returns nothing. Getting past the call is the pass, so the count is
+			// raised by hand.
+			Data.ValidateNick("Меченый 21"); checks++;
+			// Empty, an embedded quote carrying an extra switch, a line break, a semicolon, and 33
+			// characters must all be refused.
+			string[] badNicks = { "", "a\" -mod=evil", "a\r\nb", "x;y", new string('x',33) };
+			foreach (string n in badNicks) Reject(()=>Data.ValidateNick(n), "bad nickname");
+			Check(!Data.SafeWeb("file:///C:/Windows"), "file URL refused");
+			Check(!Data.SafeWeb("javascript:alert(1)"), "JS URL refused");
+			Check(!Data.SafeWeb("http://example.org"), "unencrypted remote URL refused");
+			Check(Data.SafeWeb("http://127.0.0.1:24912/"), "local URL");
+			Check(Data.SafeWeb("https://example.org/"), "HTTPS URL");
+			Data.Validate(Sample(), false); checks++;
+			Catalog bad = Sample(); bad.servers[0].mods[0].path = "C:\\private";
+			Reject(()=>Data.Validate(bad, false), "public path refused");
+			bad = Sample(); bad.servers[0].local = true;
+			Reject(()=>Data.Validate(bad, false), "remote owner profile refused");
+			bad = Sample(); bad.servers[0].mods.Add(bad.servers[0].mods[0]);
+			Reject(()=>Data.Validate(bad, false), "duplicate mod refused");
+			bad = Sample(); bad.servers[0].host = "host -mod=evil";
+			Reject(()=>Data.Validate(bad, false), "unsafe host refused");
+			bad = Sample(); bad.servers[0].mods[0].files.Add(new ExpectedFile { name = "../other.pbo" });
+			Reject(()=>Data.Validate(bad, false), "path traversal refused");
+			Server s = Sample().servers[0];
+			Settings prefs = new Settings { nickname = "Тестовый сталкер" };
+			List<ModResult> rows = new List<ModResult> { new ModResult {
+				Ready=true, Folder=@"C:\Steam Library\workshop\123", mod=s.mods[0] } };
+			string args = Data.Arguments(s, prefs, rows, "");
+			Check(args.Contains("DayZ_x64.exe") && args.Contains("-name=Тестовый сталкер")
+				&& args.Contains("-connect=127.0.0.1:2402:2405") && !args.Contains("servermod"),
+				"launch contract");
+			rows[0].Ready=false; Reject(()=>Data.Arguments(s, prefs, rows, ""), "unready launch refused");
+			rows[0].Ready=true; s.enabled=false; Reject(()=>Data.Arguments(s, prefs, rows, ""), "disabled server launch refused");
 
-        private static void Check(bool ok, string label)
-        {
-            checks++;
-            if (!ok) throw new Exception("Mod sync regression: " + label);
-        }
+			// After the four null-terminated strings come a two-byte id, then players 7, maximum
+			// 60 and bots 0, as in the A2S info layout.
+			byte[] packet = new byte[]{255,255,255,255,0x49,17}.Concat(System.Text.Encoding.UTF8.GetBytes("СЕРВЕР\0pripyat\0dayz\0DayZ\0"))
+				.Concat(new byte[]{1,0,7,60,0}).ToArray();
+			// The ping is passed in and echoed back, not measured, so 22 must come out unchanged.
+			ServerStatus st = Query.Parse(packet, 22);
+			Check(st.players==7 && st.maxPlayers==60 && st.name=="СЕРВЕР" && st.ping==22, "A2S Unicode and counts");
+			Reject(()=>Query.Parse(new byte[]{255}, 0), "truncated packet refused");
+			// Twelve bytes are the 6-byte header plus three two-byte Cyrillic letters with no
+			// terminator, so the name string is cut short.
+			Reject(()=>Query.Parse(packet.Take(12).ToArray(), 0), "truncated strings refused");
 
-        public static int Run()
-        {
-            // Only the installed flag together with callback result 1 and state 5 may count as a
-            // finished download; states 0, 1, 13, 21 and 37 and result 2 must all be rejected.
-            Check(!ModSync.CanInspectDownload(false, 0, 5U), "installed flag before callback is not completion");
-            Check(!ModSync.CanInspectDownload(true, 2, 5U), "failed callback cannot confirm download");
-            foreach (uint state in new[] { 0U, 1U, 13U, 21U, 37U })
-                Check(!ModSync.CanInspectDownload(true, 1, state), "incomplete state " + state);
-            Check(ModSync.CanInspectDownload(true, 1, 5U), "confirmed installed download");
-            string folder = Path.Combine(Path.GetTempPath(), "welnolio-sync-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(folder, "addons"));
-            try
-            {
-                string path = Path.Combine(folder, "addons", "mod.pbo");
-                // All three payloads ("old", "new", "bad") are 3 bytes long, so only the hash can
-                // tell them apart.
-                File.WriteAllText(path, "old");
-                var old = new ExpectedFile { name = "mod.pbo", size = 3, sha256 = Data.Hash(path) };
-                File.WriteAllText(path, "new");
-                var next = new ExpectedFile { name = "mod.pbo", size = 3, sha256 = Data.Hash(path) };
-                var mod = new Mod { name = "Example", files = new List<ExpectedFile> { old }, pendingFiles = new List<ExpectedFile> { next }, updateNotice = "Установка в 16:00" };
-                var result = new ModResult { mod = mod, Folder = folder };
-                // While the folder holds the pending version, the mod must wait for the server and
-                // stay unready.
-                ModSync.MarkPending(result);
-                Check(result.WaitingForServer && !result.Ready, "pending version never authorizes game launch");
-                // The summary has to carry the mod's update notice so the player sees why it is
-                // waiting.
-                Check(ModSync.Summary(new List<ModResult> { result }).Contains("16:00"), "pending release explanation");
-                // A payload of the same size that matches neither hash must not count as the
-                // pending update.
-                File.WriteAllText(path, "bad");
-                result = new ModResult { mod = mod, Folder = folder };
-                ModSync.MarkPending(result);
-                Check(!result.WaitingForServer, "corrupt same-size payload is not a verified update");
-                File.WriteAllText(path, "old");
-                // Puts the server's current content back before checking that a ready mod stays
-                // ready.
-                Data.CheckFiles(mod, folder);
-                result = new ModResult { mod = mod, Folder = folder, Ready = true };
-                ModSync.MarkPending(result);
-                Check(result.Ready && !result.WaitingForServer, "current server version remains usable");
-                File.WriteAllText(path, "new");
-                // A pending entry without a hash cannot verify anything, so it must not put the
-                // mod into waiting.
-                next.sha256 = "";
-                result = new ModResult { mod = mod, Folder = folder };
-                ModSync.MarkPending(result);
-                Check(!result.WaitingForServer, "weak pending manifest ignored");
-                // This catalog has no pendingFiles, yet the list must come back empty rather than
-                // null.
-                Mod legacy = Data.Json().Deserialize<Mod>("{\"id\":\"1828439124\",\"name\":\"VPP\",\"files\":[]}");
-                Check(legacy.pendingFiles.Count == 0, "legacy catalogs supported");
-            }
-            finally
-            {
-                // Runs even when a check throws, so the temporary folder never outlives the run.
-                Directory.Delete(folder, true);
-            }
-            return checks;
-        }
-    }
+			// Diagnostics are user facing; never let secrets or SteamIds leak.
+			string redacted = Data.Redact("-password=hunter2 token=supersecret 76561190000000001");
+			Check(!redacted.Contains("hunter2") && !redacted.Contains("supersecret") && !redacted.Contains("76561190000000001"), "diagnostic redaction");
+			Check(Data.Unprotect(Data.Protect("test-password")) == "test-password", "DPAPI round trip");
+			// A fresh folder per run keeps runs apart. The finally block removes it even when a
+			// check throws.
+			string fixture = Path.Combine(Path.GetTempPath(), "welnolio-launcher-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(fixture, "addons"));
+			try {
+				string file = Path.Combine(fixture, "addons", "sample.pbo");
+				File.WriteAllText(file, "original");
+				Mod downloaded = new Mod { files = new List<ExpectedFile> { new ExpectedFile { name = "sample.pbo", size = new FileInfo(file).Length, sha256 = Data.Hash(file) } } };
+				Data.CheckFiles(downloaded, fixture); Check(Data.HasStrongManifest(downloaded), "strong download manifest");
+				// "tampered" and "original" are both 8 bytes, so only the hash can catch this
+				// change.
+				File.WriteAllText(file, "tampered");
+				Reject(()=>Data.CheckFiles(downloaded, fixture), "same-size corruption refused");
+				// Restore the content so the next rejection comes only from the extra addon.
+				File.WriteAllText(file, "original");
+				File.WriteAllText(Path.Combine(fixture, "addons", "extra.pbo"), "extra");
+				Reject(()=>Data.CheckFiles(downloaded, fixture), "unexpected addon refused");
+				downloaded.files[0].sha256=""; Check(!Data.HasStrongManifest(downloaded), "weak manifest cannot confirm callback-free download");
+			} finally { Directory.Delete(fixture, true); }
+			JavaScriptSerializer js = new JavaScriptSerializer();
+			// This JSON has no music fields, so their values must come from the Settings defaults.
+			Settings old = js.Deserialize<Settings>("{\"nickname\":\"Test\",\"gamePath\":\"\",\"favorite\":\"\"}");
+			Check(old.musicEnabled && old.musicVolume == 0.25, "legacy prefs keep music defaults");
+			Settings copy = js.Deserialize<Settings>(js.Serialize(new Settings { musicEnabled = false, musicVolume = 0.12 }));
+			Check(!copy.musicEnabled && copy.musicVolume == 0.12, "mute and volume round trip");
+			// NaN falls back to 0.25, and values outside 0 to 1 are clamped.
+			Check(MenuMusic.SafeVolume(double.NaN)==0.25 && MenuMusic.SafeVolume(-2)==0 && MenuMusic.SafeVolume(5)==1, "volume bounds");
+			checks += ModSyncTests.Run();
+			Data.Write(path, new { result="PASS", checks=checks, version="0.1.8", externalWrites=false });
+			return 0;
+		}
 
-    public sealed class MenuMusic : IDisposable
-    {
-        private bool opened;
-        private bool playing;
-        private bool disposed;
-        private bool wanted;
-        private bool failed;
-        public Action Changed;
-        public bool Opened { get { return opened; } }
-        public bool Playing { get { return playing; } }
-        public string Error { get; private set; }
-        public int Loops { get; private set; }
-        public double Position { get { return player.Position.TotalSeconds; } }
-        public double Duration { get { return player.NaturalDuration.HasTimeSpan ? player.NaturalDuration.TimeSpan.TotalSeconds : 0; } }
-        private readonly System.Windows.Media.MediaPlayer player = new System.Windows.Media.MediaPlayer();
-
-        /// <summary>
-        /// SetState may run before the file opens; it only records the wish, and MediaOpened
-        /// applies it later.
-        /// </summary>
-        public MenuMusic()
-        {
-            player.MediaOpened += delegate { opened = true; Apply(); };
-            // Clearing playing lets Apply start again from zero while music is still wanted, which
-            // makes the track loop.
-            player.MediaEnded += delegate { Loops++; player.Position = TimeSpan.Zero; playing = false; Apply(); };
-            player.MediaFailed += delegate(object sender, System.Windows.Media.ExceptionEventArgs args) {
-                failed = true; playing = false; Error = "Музыка недоступна";
-                Data.Log("Music: " + args.ErrorException.GetType().Name);
-                if (Changed != null) Changed();
-            };
-            try { player.Open(new Uri(CacheTrack(), UriKind.Absolute)); }
-            catch (Exception exception) { failed = true; Error = "Музыка недоступна"; Data.Log("Music: " + exception.GetType().Name); }
-        }
-
-        private static string CacheTrack()
-        {
-            string cache = Path.Combine(Data.Root, "assets", "menu-theme.mp3");
-            if (!File.Exists(cache)) throw new FileNotFoundException("Music file is missing from the launcher folder.");
-            return cache;
-        }
-
-        /// <summary>
-        /// NaN or infinity gives 0.25; anything else is clamped to 0..1, so 1.7 becomes 1 and -0.2
-        /// becomes 0.
-        /// </summary>
-        public static double SafeVolume(double value)
-        {
-            return double.IsNaN(value) || double.IsInfinity(value) ? 0.25 : Math.Max(0, Math.Min(1, value));
-        }
-
-        public void SetState(bool enabled, bool gameRunning, double volume)
-        {
-            if (disposed) return;
-            wanted = enabled && !gameRunning;
-            player.Volume = SafeVolume(volume);
-            Apply();
-        }
-
-        private void Apply()
-        {
-            // Once playback has failed, the player is never touched again.
-            if (disposed || failed || !opened) return;
-            if (wanted && !playing) { player.Play(); playing = true; }
-            else if (!wanted && playing) { player.Pause(); playing = false; }
-            if (Changed != null) Changed();
-        }
-
-        public void Seek(double seconds)
-        {
-            player.Position = TimeSpan.FromSeconds(seconds);
-        }
-
-        public void Dispose()
-        {
-            // Repeated calls do nothing, and clearing Changed stops any later events from reaching
-            // listeners.
-            if (disposed) return;
-            disposed = true;
-            wanted = false;
-            playing = false;
-            player.Stop();
-            player.Close();
-            Changed = null;
-        }
-    }
-
-    public static class MusicProbe
-    {
-        public static int Run(string output)
-        {
-            // No window is opened, so only the explicit Shutdown calls end Run.
-            var app = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
-            var music = new MenuMusic();
-            var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
-            DateTime began = DateTime.UtcNow, phase = began;
-            int step = 0;
-            double paused = 0;
-            bool advanced = false, pauseStable = false, resumed = false, loop = false;
-            // Volume 0 throughout keeps the probe silent.
-            music.SetState(true, false, 0);
-            timer.Tick += delegate {
-                // An error or 25 seconds without finishing fails the run and records the step it
-                // reached.
-                if (music.Error != null || DateTime.UtcNow - began > TimeSpan.FromSeconds(25))
-                {
-                    timer.Stop();
-                    music.Dispose();
-                    Data.Write(output, new { passed = false, error = music.Error ?? "timeout", step = step });
-                    app.Shutdown(1);
-                    return;
-                }
-                if (step == 0 && music.Position > 0.5)
-                {
-                    advanced = true;
-                    music.SetState(true, true, 0);
-                    paused = music.Position;
-                    phase = DateTime.UtcNow;
-                    step = 1;
-                }
-                else if (step == 1 && (DateTime.UtcNow - phase).TotalSeconds > 0.6)
-                {
-                    // Within 0.6 s the position may drift by less than 0.15 s while paused.
-                    pauseStable = Math.Abs(music.Position - paused) < 0.15 && !music.Playing;
-                    music.SetState(true, false, 0);
-                    phase = DateTime.UtcNow;
-                    step = 2;
-                }
-                else if (step == 2 && music.Position > paused + 0.3)
-                {
-                    resumed = true;
-                    // Jumps to 0.25 s before the end, e.g. 119.75 for a 120 s track, so MediaEnded
-                    // fires soon.
-                    music.Seek(Math.Max(0, music.Duration - 0.25));
-                    step = 3;
-                }
-                else if (step == 3 && music.Loops > 0)
-                {
-                    loop = true;
-                    music.SetState(false, false, 0);
-                    bool silent = !music.Playing;
-                    double duration = music.Duration;
-                    timer.Stop();
-                    music.Dispose();
-                    bool ok = advanced && pauseStable && resumed && loop && silent;
-                    Data.Write(output, new { passed = ok, durationSeconds = duration, advanced = advanced, pauseStable = pauseStable, resumed = resumed, loop = loop, muted = silent });
-                    app.Shutdown(ok ? 0 : 1);
-                }
-            };
-            timer.Start();
-            return app.Run();
-        }
-    }
+		public static int Probe(string path, bool owner) {
+			Catalog c = Data.LoadCatalog(owner);
+			string game = Data.FindGame(); Data.CheckGame(game);
+			Server local = c.servers.FirstOrDefault(x=>x.local);
+			var result = new Dictionary<string,object>();
+			// These flags are fixed. Reaching this line means FindGame and CheckGame did not
+			// throw.
+			result["game_detected"]=true; result["client_was_launched"]=false; result["workshop_mutations"]=false;
+			if (local!=null) {
+				List<ModResult> rows = Mods.Check(local, game, delegate{}, System.Threading.CancellationToken.None);
+				result["local_mods"]=rows.Count; result["local_ready"]=rows.Count(x=>x.Ready);
+				result["local_failures"]=rows.Where(x=>!x.Ready).Select(x=>new { name=x.Name, detail=x.Detail }).ToArray();
+				// Throwing here skips Data.Write, so a failed preflight leaves no report.
+				if (rows.Any(x=>!x.Ready)) throw new Exception("Local mod preflight failed");
+				string launch = Data.Arguments(local, new Settings { nickname="WELNOLIO Launcher Test" }, rows, "");
+				result["args_exclude_servermod"]=!launch.Contains("servermod");
+				result["status"]=Query.Read(local);
+			}
+			using (Steam steam = new Steam(game)) {
+				// First throws if the catalog has no remote server.
+				Server remote = c.servers.First(x=>!x.local);
+				result["steam_api_connected"]=true;
+				result["workshop"]=remote.mods.Select(m=>{ ModResult r=steam.Check(m); return new { name=r.Name, id=m.id, state=r.State, ready=r.Ready, detail=r.Detail }; }).ToArray();
+			}
+			Data.Write(path, result);
+			return 0;
+		}
+	}
 }

@@ -46,8 +46,8 @@ List<ModResult> last=new List<ModResult>();
 /// </summary>
 public Launcher(bool ownerMode, bool interactive){owner=ownerMode;settings=Data.LoadSettings();if(string.IsNullOrEmpty(settings.gamePath))settings.gamePath=Data.FindGame();catalog=Data.LoadCatalog(owner);
 using(Stream s=Assembly.GetExecutingAssembly().GetManifestResourceStream("Main.xaml"))Window=(Window)XamlReader.Load(s);
-Window.Title="WELNOLIO Launcher 0.1.8";
-Asset("Logo","logo.png",false);Asset("Hero","zone.jpg",true);C<TextBlock>("VersionLabel").Text="0.1.8 · WINDOWS";
+Window.Title="WELNOLIO Launcher "+Data.Version;
+Asset("Logo","logo.png",false);Asset("Hero","zone.jpg",true);C<TextBlock>("VersionLabel").Text=Data.Version+" · WINDOWS";
 C<TextBox>("NickInput").Text=settings.nickname;C<TextBox>("GameInput").Text=settings.gamePath;C<TextBlock>("NicknameSummary").Text=settings.nickname;
 C<TextBlock>("SteamBadge").Text=Process.GetProcessesByName("steam").Length>0?"STEAM · ЗАПУЩЕН":"STEAM · НЕ ЗАПУЩЕН";
 C<ComboBox>("ServerSelect").ItemsSource=catalog.servers;
@@ -178,7 +178,7 @@ async Task RefreshStatus(){if(refreshing||Selected==null)return;refreshing=true;
 /// </summary>
 public void ShowStatus(ServerStatus r){C<TextBlock>("Online").Text=r.online?r.players+" / "+r.maxPlayers:"— / —";C<TextBlock>("Ping").Text=r.online?r.ping+" мс":"— мс";C<TextBlock>("FooterStatus").Text=r.online?"СЕРВЕР ОТВЕЧАЕТ · "+Selected.host+":"+Selected.port:r.detail;}
 void News(){StackPanel panel=C<StackPanel>("NewsItems");panel.Children.Clear();foreach(News n in catalog.news){StackPanel item=new StackPanel();item.Children.Add(new TextBlock{Text=n.date,Foreground=new SolidColorBrush(Color.FromRgb(197,163,99)),FontSize=11});item.Children.Add(new TextBlock{Text=n.title,FontSize=21,Margin=new Thickness(0,10,0,10)});item.Children.Add(new TextBlock{Text=n.text,Foreground=new SolidColorBrush(Color.FromRgb(160,171,151)),FontSize=14,LineHeight=22});panel.Children.Add(new Border{Style=Window.FindResource("Card") as Style,Margin=new Thickness(0,0,0,14),Child=item});}
-C<TextBlock>("UpdateInfo").Text="Установлена версия 0.1.8. Версия в каталоге: "+catalog.latestVersion+". Архив обновления проверяется по цифровой подписи и SHA256. Нажми «Обновить лаунчер»: новая версия установится и откроется автоматически. Позывной, путь к DayZ и остальные настройки сохраняются.";C<Button>("UpdateLink").IsEnabled=!busy && (owner || Data.SafeWeb(catalog.portalUrl));C<Button>("LauncherUpdate").IsEnabled=C<Button>("UpdateLink").IsEnabled;C<Button>("LauncherUpdate").Content=SelfUpdate.Newer(catalog.latestVersion,"0.1.8")?"Обновить до "+catalog.latestVersion:"Обновить лаунчер";}
+C<TextBlock>("UpdateInfo").Text="Установлена версия "+Data.Version+". Версия в каталоге: "+catalog.latestVersion+". Архив обновления проверяется по цифровой подписи и SHA256. Нажми «Обновить лаунчер»: новая версия установится и откроется автоматически. Позывной, путь к DayZ и остальные настройки сохраняются.";C<Button>("UpdateLink").IsEnabled=!busy && (owner || Data.SafeWeb(catalog.portalUrl));C<Button>("LauncherUpdate").IsEnabled=C<Button>("UpdateLink").IsEnabled;C<Button>("LauncherUpdate").Content=SelfUpdate.Newer(catalog.latestVersion,Data.Version)?"Обновить до "+catalog.latestVersion:"Обновить лаунчер";}
 /// <summary>
 /// A non-empty "url" in feed.json overrides the default feed address.
 /// </summary>

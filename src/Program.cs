@@ -32,7 +32,7 @@ if(!args.Contains("--render")){instance=new Mutex(true,@"Local\WELNOLIOLauncher"
 var app=new System.Windows.Application();var launch=new Launcher(owner,!args.Contains("--render"));launch.Window.ContentRendered+=delegate{SelfUpdate.Acknowledge(args,launch.Status);};
 // First() throws on an empty server list, which ends in the catch below with exit code 1.
 if(args.Contains("--render")){var s=launch.catalog.servers.First();launch.ShowStatus(Query.Read(s));if(args.Contains("--news"))launch.Page("News");if(args.Contains("--settings"))launch.C<Button>("NavSettings").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));launch.Render(args.Last());return 0;}
-Data.Log("Executable: "+Assembly.GetExecutingAssembly().Location);Data.Log("Started 0.1.8"+(owner?" owner":" public"));return app.Run(launch.Window);
+Data.Log("Executable: "+Assembly.GetExecutingAssembly().Location);Data.Log("Started "+Data.Version+(owner?" owner":" public"));return app.Run(launch.Window);
 }catch(Exception ex){Data.Log("Startup: "+Data.Redact(ex.ToString()));if(args.Length==0||(args.Contains("--owner")&&!args.Contains("--probe")&&!args.Contains("--render")))MessageBox.Show(ex.Message,"WELNOLIO Launcher",MessageBoxButton.OK,MessageBoxImage.Hand);else{var path=Path.Combine(Data.UserRoot,"last-error.txt");Directory.CreateDirectory(Data.UserRoot);File.WriteAllText(path,ex.ToString());}return 1;}}}
 
 public class Catalog{public int schema=1;public string revision="";public string latestVersion="0.1.0";public string updateUrl="";public string portalUrl="";public string supportUrl="";public List<Server> servers=new List<Server>();public List<News> news=new List<News>();}

@@ -81,9 +81,9 @@ namespace Welnolio
         private static long Minimum(string kind)
         {
             string p = Path.Combine(Data.UserRoot, "trusted-sequences.json");
-            if (!File.Exists(p)) return 1793923200;
+            if (!File.Exists(p)) return ManifestTrust.MinimumSequence;
             var d = Data.Read<Dictionary<string, long>>(p);
-            return d.ContainsKey(kind) ? d[kind] : 1793923200;
+            return d.ContainsKey(kind) ? d[kind] : ManifestTrust.MinimumSequence;
         }
         private static void Remember(string kind, long value)
         {
@@ -206,7 +206,7 @@ namespace Welnolio
             if (x.platform != "windows-x64" || x.filename != "WELNOLIO-Launcher-Windows-x64.zip" ||
                 x.url != "/downloads/" + x.filename || x.size < 1 || x.size > 256L * 1024 * 1024 ||
                 !System.Text.RegularExpressions.Regex.IsMatch(x.sha256 ?? "", "^[a-f0-9]{64}$") ||
-                !Version.TryParse(x.version, out v) || v < new Version("0.1.8"))
+                !Version.TryParse(x.version, out v) || v < new Version(Data.Version))
                 throw new Exception("Неподходящая версия обновления.");
             Remember("release", r.sequence);
             return x;

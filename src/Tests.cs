@@ -105,7 +105,7 @@ namespace Welnolio {
 			// NaN falls back to 0.25, and values outside 0 to 1 are clamped.
 			Check(MenuMusic.SafeVolume(double.NaN)==0.25 && MenuMusic.SafeVolume(-2)==0 && MenuMusic.SafeVolume(5)==1, "volume bounds");
 			checks += ModSyncTests.Run();
-			Data.Write(path, new { result="PASS", checks=checks, version="0.1.8", externalWrites=false });
+			Data.Write(path, new { result="PASS", checks=checks, version=Data.Version, externalWrites=false });
 			return 0;
 		}
 

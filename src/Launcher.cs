@@ -155,7 +155,7 @@ void SelectServer(){if(Selected==null)return;Server s=Selected;C<PasswordBox>("S
 /// The token is copied out because Run disposes cancel and sets it to null when it finishes.
 /// Save(false) persists settings without requiring a valid game path.
 /// </summary>
-async Task UpdateLauncher(){if(busy)return;updating=true; try{await Run(async ()=>{if(catalogTask!=null)await catalogTask;cancel.Token.ThrowIfCancellationRequested();Save(false);Page("News");string endpoint=new Uri(new Uri(catalog.portalUrl),"/api/launcher/release/signed").AbsoluteUri;CancellationToken token=cancel.Token;string script=await Task.Run(()=>SelfUpdate.DownloadAndPrepare(endpoint,owner,Status,token));if(script!=null){token.ThrowIfCancellationRequested();Status("Файлы проверены. Лаунчер сейчас обновится и откроется снова…");await SelfUpdate.StartWorker(script,token);updateExit=true;Window.Close();}});} finally{updating=false;}}
+async Task UpdateLauncher(){if(busy)return;updating=true; try{await Run(async ()=>{if(catalogTask!=null)await catalogTask;cancel.Token.ThrowIfCancellationRequested();Save(false);Page("News");string endpoint=new Uri(new Uri(catalog.portalUrl),"/api/launcher/release/signed").AbsoluteUri;CancellationToken token=cancel.Token;string folder=await Task.Run(()=>SelfUpdate.DownloadAndPrepare(endpoint,owner,Status,token));if(folder!=null){token.ThrowIfCancellationRequested();Status("Файлы проверены. Лаунчер сейчас обновится и откроется снова…");await SelfUpdate.StartWorker(folder,token);updateExit=true;Window.Close();}});} finally{updating=false;}}
 /// <summary>
 /// Selected reads a UI control, so it is captured on the UI thread before work moves to Task.Run.
 /// </summary>

@@ -36,15 +36,15 @@ namespace Welnolio
                 Data.Log("Music: " + args.ErrorException.GetType().Name);
                 if (Changed != null) Changed();
             };
-            try { player.Open(new Uri(CacheTrack(), UriKind.Absolute)); }
+            try { player.Open(new Uri(TrackPath(), UriKind.Absolute)); }
             catch (Exception exception) { failed = true; Error = "Музыка недоступна"; Data.Log("Music: " + exception.GetType().Name); }
         }
 
-        private static string CacheTrack()
+        private static string TrackPath()
         {
-            string cache = Path.Combine(Data.Root, "assets", "menu-theme.mp3");
-            if (!File.Exists(cache)) throw new FileNotFoundException("Music file is missing from the launcher folder.");
-            return cache;
+            string path = Path.Combine(Data.Root, "assets", "menu-theme.mp3");
+            if (!File.Exists(path)) throw new FileNotFoundException("Music file is missing from the launcher folder.");
+            return path;
         }
 
         /// <summary>

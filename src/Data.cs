@@ -126,8 +126,7 @@ namespace Welnolio
                 // insert.
                 if (File.Exists(p))
                 {
-                    var s = Read<Server>(p);
-                    c.servers.Insert(0, s);
+                    c.servers.Insert(0, Read<Server>(p));
                 }
             }
             // Revalidating with the owner profile at index 0 also rejects an owner id that
